@@ -36,6 +36,7 @@ namespace Core.Drawing
 
         public bool? Italics { get; set; }
 
+        [Newtonsoft.Json.JsonConstructor]
         public Font(string name, float? size = null)
         {
             _name = name;

@@ -57,7 +57,7 @@ namespace Core.Util
         /// <summary>
         ///     Returns whether two floating point numbers are within an epsilon of one another.
         /// </summary>
-        public static bool AreEquivalent(float a, float b, float epsilon = 0.001f)
+        public static bool AreEquivalent(this float a, float b, float epsilon = 0.001f)
         {
             return System.Math.Abs(a - b) <= epsilon;
         }

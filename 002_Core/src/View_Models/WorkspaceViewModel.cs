@@ -121,34 +121,34 @@ namespace Core.View_Models
         /// <summary>
         /// Save the workspace and all dirty documents.
         /// </summary>
-        public ReactiveCommand Save { get; protected set; }
+        public ReactiveCommand<Unit, Unit> Save { get; protected set; }
 
         /// <summary>
         /// Create a new document and add it to the workspace
         /// </summary>
-        public ReactiveCommand CreateAddDocuments { get; protected set; }
+        public ReactiveCommand<Type, Unit> CreateAddDocuments { get; protected set; }
 
         /// <summary>
         /// Remove currently selected document from the workspace.
         /// Note: does NOT delete the file
         /// </summary>
-        public ReactiveCommand RemoveSelectedDocument { get; protected set; }
+        public ReactiveCommand<Unit, Unit> RemoveSelectedDocument { get; protected set; }
 
         /// <summary>
         /// Open the currently selected document for editing
         /// </summary>
-        public ReactiveCommand OpenSelectedDocument { get; protected set; }
+        public ReactiveCommand<Unit, Unit> OpenSelectedDocument { get; protected set; }
 
         /// <summary>
         /// Close the currently selected document and remove the editing window
         /// </summary>
-        public ReactiveCommand CloseSelectedDocument { get; protected set; }
+        public ReactiveCommand<Unit, Unit> CloseSelectedDocument { get; protected set; }
 
         /// <summary>
         /// Delete the currently selected document.
         /// Note: deletes the file
         /// </summary>
-        public ReactiveCommand DeleteSelectedDocument { get; protected set; }
+        public ReactiveCommand<Unit, Unit> DeleteSelectedDocument { get; protected set; }
 
         #endregion Commands
 

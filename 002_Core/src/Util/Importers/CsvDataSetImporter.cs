@@ -4,6 +4,7 @@ using System.Linq;
 using Core.Documents;
 using Core.View_Models.Data_Set;
 using Csv;
+using Splat;
 
 namespace Core.Util.Importers
 {

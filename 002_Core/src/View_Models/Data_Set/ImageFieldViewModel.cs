@@ -18,7 +18,7 @@ namespace Core.View_Models.Data_Set {
             SelectPath = ReactiveUI.ReactiveCommand.Create( DoSelectPath );
         }
 
-        public ReactiveUI.ReactiveCommand SelectPath {
+        public ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> SelectPath {
             get;
             protected set;
         }

@@ -45,11 +45,11 @@ namespace Core.View_Models.Glyph_Set
 
 		public ReactiveList<GlyphViewModel> GlyphList { get; } = new ReactiveList<GlyphViewModel>();
 
-		public ReactiveCommand Add { get; protected set; }
+		public ReactiveCommand<Unit, Unit> Add { get; protected set; }
 
-		public ReactiveCommand Remove { get; protected set; }
+		public ReactiveCommand<Unit, Unit> Remove { get; protected set; }
 
-		public ReactiveCommand Rename { get; protected set; }
+		public ReactiveCommand<Unit, Unit> Rename { get; protected set; }
 
 		private IDisposable _glyphListDisposable;
 

@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Reactive;
 using System.Reactive.Linq;
 using Core.Documents;
 using Core.Util;
 using ReactiveUI;
 using Splat;
+using File = Core.Util.File;
 
 namespace Core.View_Models.Glyph_Set
 {
@@ -61,7 +63,7 @@ namespace Core.View_Models.Glyph_Set
 			}
 		}
 
-		public ReactiveCommand SelectPath { get; protected set; }
+		public ReactiveCommand<Unit, Unit> SelectPath { get; protected set; }
 
 		public IBitmap Image
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reactive;
 using System.Reactive.Linq;
 using Core.Documents;
 using Core.Drawing;
@@ -7,6 +8,7 @@ using Core.Util;
 using Core.View_Models.Layout.Commands;
 using ReactiveUI;
 using Splat;
+using File = Core.Util.File;
 
 namespace Core.View_Models.Layout
 {
@@ -170,7 +172,7 @@ namespace Core.View_Models.Layout
 			get { return this._image.Value; }
 		}
 
-		public ReactiveCommand SelectImage { get; protected set; }
+		public ReactiveCommand<Unit, Unit> SelectImage { get; protected set; }
 
 		private void DoSelectImage()
 		{
