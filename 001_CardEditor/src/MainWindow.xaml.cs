@@ -1,21 +1,139 @@
 #region Using Directives
 
+using System;
+using System.IO;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 
 using CardEditor.Dialogs;
-using CardEditor.Windows;
+using CardEditor.Properties;
 
-using Core.Extensions.IO;
-using Core.IO;
-using Core.IO.Template;
-using Core.Models;
-using Core.Utility.Capture;
+using Core.Documents;
+using Core.Exceptions;
+using Core.Util;
 using Core.View_Models;
-using Core.View_Models.Components;
-using Core.View_Models.Components.Visuals;
-using Core.View_Models.Visuals;
 
 using ReactiveUI;
-using Xceed.Wpf.AvalonDock;
+using Splat;
 
 #endregion
+
+namespace CardEditor
+{
+    /// <summary>
+    /// The workspace: its documents grouped by type, and the open ones as tabs.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private WorkspaceViewModel _workspace;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            UpdateRecentMenu();
+        }
+
+        private static IFileSystem FileSystem => Locator.Current.GetService<IFileSystem>();
+
+        private static string StartDirectory => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+
+        private void NewWorkspaceClickedHandler(object sender, RoutedEventArgs args)
+        {
+            var paths = FileSystem.GetDocumentPaths<Workspace>(StartDirectory, Core.Util.FileSystem.Operation.New, false);
+            if (paths?.Count > 0 && LoadWorkspace(paths[0], false))
+            {
+                _workspace.Save.Execute().Subscribe(_ => { }, _ => { });
+            }
+        }
+
+        private void OpenWorkspaceClickedHandler(object sender, RoutedEventArgs args)
+        {
+            var paths = FileSystem.GetDocumentPaths<Workspace>(StartDirectory, Core.Util.FileSystem.Operation.Open, false);
+            if (paths?.Count > 0)
+            {
+                LoadWorkspace(paths[0], true);
+            }
+        }
+
+        private bool LoadWorkspace(string path, bool loadFile)
+        {
+            WorkspaceViewModel workspace;
+            try
+            {
+                workspace = new WorkspaceViewModel(Path.GetDirectoryName(path), Path.GetFileName(path), loadFile);
+            }
+            catch (FailedOperationException ex)
+            {
+                ShowError(ex);
+                return false;
+            }
+
+            _workspace?.Documents.ToList().ForEach(document => document.Dispose());
+            _workspace = workspace;
+            workspace.ConfirmRemoveDirtyDoc.RegisterHandler(context => context.SetOutput(
+                MessageBox.Show(this, $"{workspace.SelectedDocument.DisplayName} has unsaved changes. Remove it anyway?", "Remove Document", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes));
+            foreach (var command in new IHandleObservableErrors[] { workspace.Save, workspace.CreateAddDocuments, workspace.RemoveSelectedDocument, workspace.OpenSelectedDocument, workspace.CloseSelectedDocument, workspace.DeleteSelectedDocument })
+            {
+                command.ThrownExceptions.Subscribe(ShowError);
+            }
+            DataContext = workspace;
+            Title = $"Card Editor - {workspace.FullPath}";
+
+            var history = History.Default.RecentDocuments ?? new WorkspaceHistory();
+            history.Add(path);
+            History.Default.RecentDocuments = history;
+            History.Default.Save();
+            UpdateRecentMenu();
+            return true;
+        }
+
+        private void UpdateRecentMenu()
+        {
+            RecentMenu.Items.Clear();
+            foreach (var path in History.Default.RecentDocuments?.Paths ?? Enumerable.Empty<string>())
+            {
+                var item = new MenuItem { Header = path };
+                item.Click += (sender, args) => LoadWorkspace(path, true);
+                RecentMenu.Items.Add(item);
+            }
+            RecentMenu.IsEnabled = RecentMenu.Items.Count > 0;
+        }
+
+        /// <summary>
+        /// A failed operation lists each document that failed and why.
+        /// </summary>
+        private void ShowError(Exception ex)
+        {
+            var message = ex is FailedOperationException failed
+                ? string.Join(Environment.NewLine, failed.FailedDocs.Select(doc => $"{doc.Path}: {doc.Reason?.Message}"))
+                : ex.Message;
+            MessageBox.Show(this, message, "Operation Failed", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        private void DocListDoubleClickedHandler(object sender, System.Windows.Input.MouseButtonEventArgs args)
+        {
+            _workspace?.OpenSelectedDocument.Execute().Subscribe(_ => { }, _ => { });
+        }
+
+        private void SettingsClickedHandler(object sender, RoutedEventArgs args)
+        {
+            new SettingsWindow { Owner = this }.ShowDialog();
+        }
+
+        private void LogsClickedHandler(object sender, RoutedEventArgs args)
+        {
+            new ShowLogsDialog { Owner = this }.ShowDialog();
+        }
+
+        private void HelpClickedHandler(object sender, RoutedEventArgs args)
+        {
+            MessageBox.Show(this, Properties.Resources.Version + Environment.NewLine + Environment.NewLine + Properties.Resources.Basic_Help, "Help");
+        }
+
+        private void ExitClickedHandler(object sender, RoutedEventArgs args)
+        {
+            Close();
+        }
+    }
+}

@@ -15,6 +15,8 @@ namespace ReactiveUI
     public interface IReadOnlyReactiveList<T> : IReadOnlyList<T>, INotifyCollectionChanged
     {
         IObservable<NotifyCollectionChangedEventArgs> Changed { get; }
+
+        IObservable<IReactivePropertyChangedEventArgs<T>> ItemChanged { get; }
     }
 
     /// <summary>

@@ -49,8 +49,8 @@ namespace Core.Tests
         public void FlippedOrientationIsHalfATurnAway()
         {
             Assert.Equal(OutputParams.Orientation.NoRotation, OutputParams.GetFlippedOrientation(OutputParams.Orientation.Rotation180));
-            Assert.True(OutputParams.IsFlippedOrientation(OutputParams.Orientation.Rotation270, OutputParams.Orientation.Rotation90));
-            Assert.False(OutputParams.IsFlippedOrientation(OutputParams.Orientation.Rotation90, OutputParams.Orientation.Rotation90));
+            Assert.True(new OutputParams().IsFlippedOrientation(OutputParams.Orientation.Rotation270, OutputParams.Orientation.Rotation90));
+            Assert.False(new OutputParams().IsFlippedOrientation(OutputParams.Orientation.Rotation90, OutputParams.Orientation.Rotation90));
         }
     }
 }

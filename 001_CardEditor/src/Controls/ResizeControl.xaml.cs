@@ -5,9 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using CardEditor.Windows;
 using Core.Util;
-using Core.Util.Extension;
 using ReactiveUI;
 using Math = System.Math;
 

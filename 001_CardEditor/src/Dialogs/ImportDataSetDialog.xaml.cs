@@ -6,7 +6,7 @@ using ReactiveUI;
 
 namespace CardEditor.Dialogs
 {
-    public partial class ImportDataSetDialog : Window, IViewFor<DataSetImporterViewModel>, IActivatable
+    public partial class ImportDataSetDialog : Window, IViewFor<DataSetImporterViewModel>, IActivatableView
     {
         public ImportDataSetDialog()
         {

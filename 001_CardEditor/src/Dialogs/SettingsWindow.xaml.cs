@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using Core.Util;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using System.Windows.Media;
 
 namespace CardEditor.Dialogs

@@ -1,4 +1,5 @@
 using System.Windows;
+using Splat;
 
 namespace CardEditor.Dialogs
 {

@@ -30,7 +30,7 @@ namespace CardEditor.Util
 
             var orient = useFrontOrient ? outputParams.FrontOrientation : outputParams.BackOrientation;
             // Quarter turns swap width and height so the bitmap fits the rotated card.
-            if (orient == OutputParams.Orientation.ROT90 || orient == OutputParams.Orientation.ROT270)
+            if (orient == OutputParams.Orientation.Rotation90 || orient == OutputParams.Orientation.Rotation270)
                 outputSize = outputSize.Inverse();
             
             try
@@ -43,16 +43,16 @@ namespace CardEditor.Util
                 var transform = new RotateTransform {CenterX = outputSize.Width / 2, CenterY = outputSize.Height / 2};
                 switch (orient)
                 {
-                    case OutputParams.Orientation.NORMAL:
+                    case OutputParams.Orientation.NoRotation:
                         transform.Angle = 0;
                         break;
-                    case OutputParams.Orientation.ROT90:
+                    case OutputParams.Orientation.Rotation90:
                         transform.Angle = 90;
                         break;
-                    case OutputParams.Orientation.ROT180:
+                    case OutputParams.Orientation.Rotation180:
                         transform.Angle = 180;
                         break;
-                    case OutputParams.Orientation.ROT270:
+                    case OutputParams.Orientation.Rotation270:
                         transform.Angle = 270;
                         break;
                     default:

@@ -31,6 +31,6 @@ namespace Core.Drawing
         /// </summary>
         public static Orientation GetFlippedOrientation(Orientation orientation) => (Orientation)(((int)orientation + 2) % 4);
 
-        public static bool IsFlippedOrientation(Orientation front, Orientation back) => back == GetFlippedOrientation(front);
+        public bool IsFlippedOrientation(Orientation front, Orientation back) => back == GetFlippedOrientation(front);
     }
 }

@@ -7,6 +7,7 @@ using Core.Documents;
 using Core.Util;
 using Core.Util.Importers;
 using Core.View_Models.Data_Set;
+using Splat;
 using DataSetImportHelpers = Core.Util.Importers.DataSetImportHelpers;
 using Excel = Microsoft.Office.Interop.Excel;
 
