@@ -101,6 +101,7 @@ namespace CardEditor.Views.Layout
 					(float)( Canvas.GetTop( this ) / UnitsPerInch ) - bleed.Height );
 				this.ViewModel.Size = new Core.Drawing.Size( (float)( this.Width / UnitsPerInch ), (float)( this.Height / UnitsPerInch ) );
 				this.ViewModel.EndTransform();
+				this.ShowTransform();
 			}
 		}
 

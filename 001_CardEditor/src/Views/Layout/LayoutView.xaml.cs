@@ -25,14 +25,14 @@ namespace CardEditor.Views.Layout
 	{
 		private readonly SerialDisposable _bindings = new SerialDisposable();
 		private readonly List<IElementView> _elementViews = new List<IElementView>();
-		private readonly CardPreviewViewModel _emptyPreview = null;
 		private IPropertiesView _propertiesView;
 		private CardPreviewViewModel _preview;
 
 		public LayoutView()
 		{
 			this.InitializeComponent();
-			new ReorderHelper( this.ElementList );
+			// The dropped element stays selected.
+			new ReorderHelper( this.ElementList ).ItemReordered += ( sender, args ) => this.ElementList.SelectedItem = args.Item;
 			this.DataContextChanged += ( sender, args ) => this.Bind( args.NewValue as LayoutViewModel );
 		}
 

@@ -27,7 +27,7 @@ namespace CardEditor.Views.Layout
 
             _showing = true;
             FontName.Text = viewModel.Font?.Name ?? "";
-            FontSize.Text = viewModel.Font?.Size?.ToString() ?? "";
+            FontSizeEntry.Text = viewModel.Font?.Size?.ToString() ?? "";
             FontBold.IsChecked = viewModel.Font?.Bold;
             FontItalics.IsChecked = viewModel.Font?.Italics;
             _showing = false;
@@ -44,7 +44,7 @@ namespace CardEditor.Views.Layout
             {
                 return;
             }
-            var size = FontSize.Text.GetFloat();
+            var size = FontSizeEntry.Text.GetFloat();
             var name = (FontName.SelectedItem as string) ?? FontName.Text;
             var font = new Font(string.IsNullOrWhiteSpace(name) ? null : name, size > 0 ? size : null)
             {
