@@ -103,7 +103,7 @@ namespace Core.Tests
             });
 
             Assert.Equal(new[] { "G1", "O1" }, _dataSet.Cards.Select(card => card.Id));
-            Assert.Equal(new[] { "Colour", "Art" }, _dataSet.FieldTypes.Keys);
+            Assert.Equal(new[] { "Colour", "Art" }, _dataSet.Cards[0].Fields.Select(field => field.FieldName));
             Assert.Equal(Color.FromArgb(255, 255, 0, 0), ((ColorFieldViewModel)_dataSet.Cards[1].Fields[0]).Color);
             Assert.Equal("orc.png", ((ImageFieldViewModel)_dataSet.Cards[1].Fields[1]).Path);
         }
@@ -203,7 +203,7 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void ExportWithOnlyOneFaceAsksForThatFaceAndCancelStops()
+        public void CancelledOutputSettingsExportNothing()
         {
             ChooseLayouts(null, 2);
             Files.ChosenPath = "out";

@@ -56,11 +56,6 @@ namespace Core.View_Models.Data_Set {
 
         public ReactiveList<CardDataViewModel> Cards { get; } = new ReactiveList<CardDataViewModel>();
 
-        /// <summary>
-        /// The fields every card has, with their types.
-        /// </summary>
-        public IReadOnlyDictionary<string, FieldType> FieldTypes => _dataSet.FieldTypes;
-
         public CardDataViewModel SelectedCard {
             get { return _selectedCard; }
             set { this.RaiseAndSetIfChanged( ref _selectedCard, value ); }
