@@ -11,7 +11,7 @@ namespace CardEditor.Util
     {
         public List<string> SessionLogs { get; } = new List<string>();
 
-        public LogLevel Level { get; set; } = LogLevel.Info;
+        public LogLevel Level => LogLevel.Info;
 
         public void Write(string message, LogLevel logLevel) => Write(null, message, null, logLevel);
 
