@@ -1,3 +1,4 @@
+using System.Reactive.Concurrency;
 using System.Windows;
 using CardEditor.Util;
 using Core.Util;
@@ -13,8 +14,9 @@ namespace CardEditor
         /// </summary>
         private void StartupHandler(object sender, StartupEventArgs args)
         {
-            // ReactiveUI registers its defaults when first used, so it goes before ours.
-            _ = RxApp.MainThreadScheduler;
+            // ReactiveUI registers its defaults when first used, so it goes before ours. Commands,
+            // timers and ObserveOn on the main-thread scheduler then run on the dispatcher.
+            RxApp.MainThreadScheduler = DispatcherScheduler.Current;
             Locator.CurrentMutable.RegisterConstant<ILogger>(new Logger());
             Locator.CurrentMutable.RegisterConstant<IFileSystem>(new WindowsFileSystem());
             Locator.CurrentMutable.RegisterConstant<ICardRenderer>(new WpfCardRenderer());

@@ -63,7 +63,7 @@ namespace CardEditor
             {
                 workspace = new WorkspaceViewModel(Path.GetDirectoryName(path), Path.GetFileName(path), loadFile);
             }
-            catch (FailedOperationException ex)
+            catch (Exception ex)
             {
                 ShowError(ex);
                 return false;
@@ -93,7 +93,8 @@ namespace CardEditor
             RecentMenu.Items.Clear();
             foreach (var path in History.Default.RecentDocuments?.Paths ?? Enumerable.Empty<string>())
             {
-                var item = new MenuItem { Header = path };
+                // A string header is access-key text, where an underscore marks the key.
+                var item = new MenuItem { Header = path.Replace("_", "__") };
                 item.Click += (sender, args) => LoadWorkspace(path, true);
                 RecentMenu.Items.Add(item);
             }
@@ -111,9 +112,16 @@ namespace CardEditor
             MessageBox.Show(this, message, "Operation Failed", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
+        /// <summary>
+        /// Opens the selected document, as the Open command does, only when it can be opened.
+        /// </summary>
         private void DocListDoubleClickedHandler(object sender, System.Windows.Input.MouseButtonEventArgs args)
         {
-            _workspace?.OpenSelectedDocument.Execute().Subscribe(_ => { }, _ => { });
+            var open = (System.Windows.Input.ICommand)_workspace?.OpenSelectedDocument;
+            if (open?.CanExecute(null) == true)
+            {
+                open.Execute(null);
+            }
         }
 
         private void SettingsClickedHandler(object sender, RoutedEventArgs args)

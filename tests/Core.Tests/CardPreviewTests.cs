@@ -75,6 +75,19 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void PreviewWithBleedIsResizedWhenTheBleedChanges()
+        {
+            _preview.IncludeBleed = true;
+            var changed = new System.Collections.Generic.List<string>();
+            _preview.PropertyChanged += (sender, args) => changed.Add(args.PropertyName);
+
+            _layout.Bleed = new Drawing.Size(0.125f, 0.25f);
+
+            Assert.Contains(nameof(_preview.DisplaySize), changed);
+            Assert.Equal(_layout.FullSize, _preview.DisplaySize);
+        }
+
+        [Fact]
         public void MalformedMarkupIsShownAsItsText()
         {
             var tree = new Tree(_workspace);

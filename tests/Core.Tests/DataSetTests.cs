@@ -135,13 +135,16 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void FileOfAnExtensionNoImporterTakesIsRefusedWithAMessage()
+        public void FileOfAnExtensionNoImporterTakesOrThatCannotBeParsedIsRefusedWithAMessage()
         {
             File.WriteAllText(Files.PathOf("cards.txt"), "a,b");
+            File.WriteAllText(Files.PathOf("short.csv"), "Name,Code\nGoblin\n");
 
             Import("cards.txt", importer => Assert.False(importer.CanImport));
-
             Assert.Contains(".txt", _messages[0]);
+            Import("short.csv", importer => Assert.False(importer.CanImport));
+            Assert.StartsWith("short.csv cannot be imported", _messages[0]);
+
             Assert.Empty(_dataSet.Cards);
             Assert.Empty(Errors);
         }

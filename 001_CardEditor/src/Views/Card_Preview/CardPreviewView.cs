@@ -11,6 +11,7 @@ using CardEditor.Util;
 using Core.Text;
 using Core.View_Models.Card_Preview;
 using Core.View_Models.Layout;
+using ReactiveUI;
 using Splat;
 
 namespace CardEditor.Views.Card_Preview
@@ -23,7 +24,7 @@ namespace CardEditor.Views.Card_Preview
     {
         private readonly Canvas _canvas = new Canvas { ClipToBounds = true, Background = Brushes.White };
         private readonly SerialDisposable _viewModelChanges = new SerialDisposable();
-        private readonly SerialDisposable _textChanges = new SerialDisposable();
+        private readonly SerialDisposable _renderChanges = new SerialDisposable();
         private CardPreviewViewModel _viewModel;
         private bool _renderPending;
 
@@ -47,15 +48,22 @@ namespace CardEditor.Views.Card_Preview
         }
 
         /// <summary>
-        /// In the layout editor, elements hidden in the editor are not drawn.
+        /// In the layout editor, elements hidden in the editor are not drawn, and hiding or showing
+        /// one draws the preview again.
         /// </summary>
         public bool IsEditor { get; set; }
 
         /// <summary>
-        /// Draws now and lays the view out, for rendering it off screen.
+        /// Draws now and lays the view out, for rendering it off screen. A view never placed in a
+        /// window is initialized first, so its template puts the canvas in its visual tree.
         /// </summary>
         public void ForceRender()
         {
+            if (!IsInitialized)
+            {
+                BeginInit();
+                EndInit();
+            }
             Render();
             Measure(new Size(Width, Height));
             Arrange(new Rect(0, 0, Width, Height));
@@ -89,21 +97,25 @@ namespace CardEditor.Views.Card_Preview
             Width = viewModel.DisplaySize.Width * ppi.Width;
             Height = viewModel.DisplaySize.Height * ppi.Height;
             var bleed = viewModel.IncludeBleed ? viewModel.LayoutViewModel.Bleed : default(Core.Drawing.Size);
-            var textTrees = new CompositeDisposable();
-            _textChanges.Disposable = textTrees;
+            var changes = new CompositeDisposable();
+            _renderChanges.Disposable = changes;
 
             foreach (var preview in viewModel.PreviewFields.ToList())
             {
-                if (IsEditor && !preview.ElementViewModel.IsEditorVisible)
+                if (IsEditor)
                 {
-                    continue;
+                    changes.Add(preview.ElementViewModel.WhenAnyValue(vm => vm.IsEditorVisible).Skip(1).Subscribe(_ => ScheduleRender()));
+                    if (!preview.ElementViewModel.IsEditorVisible)
+                    {
+                        continue;
+                    }
                 }
                 var width = preview.Size.Width * ppi.Width;
                 var height = preview.Size.Height * ppi.Height;
                 FrameworkElement element;
                 try
                 {
-                    element = CreateElement(preview, ppi.Height, textTrees);
+                    element = CreateElement(preview, ppi.Height, changes);
                 }
                 catch (InvalidOperationException)
                 {
@@ -121,7 +133,7 @@ namespace CardEditor.Views.Card_Preview
             }
         }
 
-        private FrameworkElement CreateElement(BaseFieldPreviewViewModel preview, double ppi, CompositeDisposable textTrees)
+        private FrameworkElement CreateElement(BaseFieldPreviewViewModel preview, double ppi, CompositeDisposable changes)
         {
             switch (preview)
             {
@@ -142,7 +154,7 @@ namespace CardEditor.Views.Card_Preview
                         }
                     };
                 case TextFieldPreviewViewModel text:
-                    textTrees.Add(text.ParseTree.Children.Changed.Subscribe(_ => ScheduleRender()));
+                    changes.Add(text.ParseTree.Children.Changed.Subscribe(_ => ScheduleRender()));
                     var fontSize = Util.Fonts.GetFontSizeOrDefault(text.Font) * ppi;
                     var block = new TextBlock
                     {

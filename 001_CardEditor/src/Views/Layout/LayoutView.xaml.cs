@@ -117,10 +117,12 @@ namespace CardEditor.Views.Layout
 			this.ElementCanvas.Children.Clear();
 		}
 
+		/// <summary>
+		/// The surface follows the slider through its binding; this also fires inside
+		/// InitializeComponent, while Minimum coerces the slider's value.
+		/// </summary>
 		private void ZoomChangedHandler( object sender, RoutedPropertyChangedEventArgs<double> args )
 		{
-			this.SurfaceScale.ScaleX = args.NewValue;
-			this.SurfaceScale.ScaleY = args.NewValue;
 			this._elementViews.ForEach( view => view.Scale = (float)args.NewValue );
 		}
 

@@ -183,8 +183,8 @@ namespace Core.View_Models.Card_Preview {
             _elementsChanged = _layoutViewModel.Elements.Changed
                 .Subscribe( HandleElementsCollectionChanged );
 
-            // Only Size is watched, so a FullSize change alone does not raise DisplaySize.
-            _sizeObservable = _layoutViewModel.WhenAnyValue( vm => vm.Size ).Subscribe( _ => this.RaisePropertyChanged( nameof( DisplaySize ) ) );
+            // Size and Bleed are both watched, since DisplaySize with bleed follows FullSize.
+            _sizeObservable = _layoutViewModel.WhenAnyValue( vm => vm.Size, vm => vm.Bleed ).Subscribe( _ => this.RaisePropertyChanged( nameof( DisplaySize ) ) );
         }
 
         /// <summary>

@@ -136,10 +136,9 @@ namespace Core.View_Models.Data_Set {
                         subsections = _importer.GetSubsections( FilePath );
                     }
                 } catch ( Exception ex ) {
-                    this.Log().Error( "Failed to open {0} for import:\n{1}", FilePath, ex );
                     _importer?.Dispose();
                     _importer = null;
-                    ImportError.Handle( $"{Path.GetFileName( FilePath )} cannot be imported: {( ex.InnerException ?? ex ).Message}" ).Subscribe();
+                    ReportImportError( ex );
                 }
             }
             Subsections = subsections;
@@ -147,8 +146,16 @@ namespace Core.View_Models.Data_Set {
             LoadHeaders();
         }
 
+        /// <summary>
+        /// A file that cannot be parsed is reported and leaves no columns to import.
+        /// </summary>
         private void LoadHeaders() {
-            Headers = _importer?.LoadHeaders( FilePath, Subsection, UseFirstRowHeaders ) ?? new List<FieldImporterViewModel>();
+            try {
+                Headers = _importer?.LoadHeaders( FilePath, Subsection, UseFirstRowHeaders ) ?? new List<FieldImporterViewModel>();
+            } catch ( Exception ex ) {
+                Headers = new List<FieldImporterViewModel>();
+                ReportImportError( ex );
+            }
             IdColumn = null;
             _includeChanges.Disposable = Headers.Select( header => header.WhenAnyValue( h => h.Include ) ).Merge()
                 .Subscribe( _ => {
@@ -158,6 +165,11 @@ namespace Core.View_Models.Data_Set {
                     }
                 } );
             CanImport = _importer != null && Headers.Any();
+        }
+
+        private void ReportImportError( Exception ex ) {
+            this.Log().Error( "Failed to open {0} for import:\n{1}", FilePath, ex );
+            ImportError.Handle( $"{Path.GetFileName( FilePath )} cannot be imported: {( ex.InnerException ?? ex ).Message}" ).Subscribe();
         }
     }
 }

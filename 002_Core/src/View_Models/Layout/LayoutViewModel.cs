@@ -41,10 +41,11 @@ namespace Core.View_Models.Layout
 					element.Name = $"{elementType.Name} {this.Elements.Count + 1}";
 					this.Elements.Add( ElementFactory.CreateViewModel( element, this ) );
 				} );
+			// With no element selected, the editor hands in null and nothing is removed.
 			this.RemoveElement = ReactiveCommand.Create( ( ElementViewModel element ) =>
 				{
 					this.Elements.Remove( element );
-					element.Dispose();
+					element?.Dispose();
 				} );
 			this.Undo = ReactiveCommand.Create( this.DoUndo, this.WhenAnyValue( vm => vm.CanUndo ) );
 			this.Redo = ReactiveCommand.Create( this.DoRedo, this.WhenAnyValue( vm => vm.CanRedo ) );
