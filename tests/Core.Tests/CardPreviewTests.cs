@@ -88,23 +88,33 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void MalformedMarkupIsShownAsItsText()
+        public void MalformedMarkupIsShownAsItsTextAndFontSizesOfZeroOrLessAreIgnored()
         {
             var tree = new Tree(_workspace);
 
             tree.Parse("a <b");
-
             Assert.Equal("a <b", ((TextNode)tree.Children.Single()).Text);
+
+            tree.Parse("<font size=\"0\">a</font><font size=\"-1\" bold=\"true\">b</font>");
+            Assert.All(tree.Children, node => Assert.Null(((FontSpan)node).Font.Size));
+            Assert.True(((FontSpan)tree.Children[1]).Font.Bold);
         }
 
         [Fact]
-        public void ImagePreviewLoadsItsFieldImage()
+        public void ImagePreviewLoadsItsFieldImageOrRedrawsWithTheImageOfAnElementNeverBound()
         {
             File.WriteAllBytes(Files.PathOf("goblin.png"), new byte[] { 7 });
 
             ((ImageFieldViewModel)_dataSet.Cards[0].Fields[1]).Path = "goblin.png";
-
             Assert.Equal(new byte[] { 7 }, ((TestBitmap)((ImageFieldPreviewViewModel)_preview.PreviewFields[1]).Image).Data);
+
+            Run(_layout.AddElement, typeof(ImageElement));
+            var unbound = (ImageFieldPreviewViewModel)_preview.PreviewFields[3];
+            var changed = new System.Collections.Generic.List<string>();
+            unbound.PropertyChanged += (sender, args) => changed.Add(args.PropertyName);
+            ((ImageElementViewModel)_layout.Elements[3]).Path = "goblin.png";
+            Assert.Contains(nameof(unbound.Image), changed);
+            Assert.Equal(new byte[] { 7 }, ((TestBitmap)unbound.Image).Data);
         }
     }
 }

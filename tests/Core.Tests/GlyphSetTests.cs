@@ -54,6 +54,17 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void GlyphSetThatFailsToLoadIsReportedAndItsFinalizerRunsQuietly()
+        {
+            Run(NewWorkspace("bad.glyphs").Save);
+            File.WriteAllText(Files.PathOf("bad.glyphs"), "{ not json");
+
+            Assert.Throws<Exceptions.FailedOperationException>(() => Reopen());
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+        }
+
+        [Fact]
         public void GlyphImageLoadsFromItsPathUnderTheRootAndAMissingFileGivesNone()
         {
             Directory.CreateDirectory(Files.PathOf("art"));

@@ -29,7 +29,7 @@ namespace Core.Tests
 
         [Theory]
         [InlineData("#FF0000", FieldType.Color)]
-        [InlineData("art/a.png", FieldType.Image)]
+        [InlineData("art/a.PNG", FieldType.Image)]
         [InlineData("a.txt", FieldType.Text)]
         [InlineData("Goblin", FieldType.Text)]
         public void ImportedFieldTypesAreGuessedFromTheData(string data, FieldType type)
@@ -38,9 +38,10 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void DocumentTypesComeFromTheExtensionAndWorkspacesAreNotReferenced()
+        public void DocumentTypesAndImportersComeFromTheExtensionInAnyCaseAndWorkspacesAreNotReferenced()
         {
             Assert.Equal(typeof(GlyphSet), Util.File.GetDocumentTypeFromFilePath("a/b.GLYPHS"));
+            Assert.NotNull(DataSetImportHelpers.GetImporterForExtension(".CSV"));
             Assert.Null(Util.File.GetDocumentTypeFromFilePath("a.workspace"));
             Assert.Equal(new[] { ".bmp", ".jpg", ".png", ".tif" }, Util.File.SupportedImageExtensions);
         }

@@ -141,9 +141,10 @@ namespace CardEditor.Controls
 			var growDir = GetOrientedGrowDirection(CurrentState, _orientation);
 			var resize = Resize(growDir, unscaled);
 
-			// The anchor advances only by the movement actually applied. Motion absorbed by the
-			// 1-unit minimum or pulled by a snap stays pending for the next move.
-			_mousePos += resize;
+			// The anchor advances only by the movement actually applied, turned back into window
+			// pixels. Motion absorbed by the 1-unit minimum or pulled by a snap stays pending for
+			// the next move.
+			_mousePos += resize * Scale;
 			args.Handled = true;
 		}
 
@@ -264,7 +265,8 @@ namespace CardEditor.Controls
 			else
 			{
 				inX = x;
-				newX = inX + unscaled.X;
+				// Nor can dragging the near edge.
+				newX = Math.Min(left - 1, inX + unscaled.X);
 			}
 			if (HorizontalSnapPoints != null)
 				newX = CalculateHorizontalSnapValue(newX, growDir.X < 0, out snapX);
@@ -277,7 +279,7 @@ namespace CardEditor.Controls
 			else
 			{
 				inY = y;
-				newY = inY + unscaled.Y;
+				newY = Math.Min(top - 1, inY + unscaled.Y);
 			}
 			if (VerticalSnapPoints != null)
 				newY = CalculateVerticalSnapValue(newY, growDir.Y < 0, out snapY);

@@ -183,9 +183,8 @@ namespace CardEditor.Util
         {
             const double tolerance = 1;
 
-            // Both axes must move by the tolerance; a purely horizontal or vertical move does not
-            // start a drag.
-            if ((Math.Abs(initial.X - current.X) >= tolerance) &&
+            // A move by the tolerance along either axis starts a drag.
+            if ((Math.Abs(initial.X - current.X) >= tolerance) ||
                 (Math.Abs(initial.Y - current.Y) >= tolerance))
             {
                 return true;

@@ -210,10 +210,10 @@ namespace CardEditor.Util
         }
 
         /// <summary>
-        /// Opens with the default FileShare.Read access, so other writers are blocked while the
-        /// stream is open.
+        /// Opens for reading only, sharing the file with other readers and writers, such as a
+        /// spreadsheet that has it open; the caller closes the stream once read.
         /// </summary>
-        public Stream ReadLocalFile(string path) => new FileStream(path, FileMode.Open);
+        public Stream ReadLocalFile(string path) => new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
         /// <summary>
         /// When create is false the file must already exist; FileMode.Truncate throws otherwise.

@@ -103,9 +103,9 @@ namespace Core.Text
                         }
 
                         float sz;
-                        // Unparsable sizes are ignored; a parsed size of zero or less throws from
-                        // Font.Size.
-                        if ( float.TryParse(elementNode.GetAttributeValue("size"), out sz) )
+                        // Unparsable sizes are ignored, and so are sizes of zero or less, which
+                        // Font.Size refuses.
+                        if ( float.TryParse(elementNode.GetAttributeValue("size"), out sz) && sz > 0 )
                         {
                             fontElement.Font.Size = sz;
                         }

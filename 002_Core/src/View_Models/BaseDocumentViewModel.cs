@@ -183,8 +183,11 @@ namespace Core.View_Models
         {
             try
             {
-                var rawInput = Locator.Current.GetService<IFileSystem>().ReadLocalFile(fullPath);
-                var input = new StreamReader(rawInput).ReadToEnd();
+                string input;
+                using (var reader = new StreamReader(Locator.Current.GetService<IFileSystem>().ReadLocalFile(fullPath)))
+                {
+                    input = reader.ReadToEnd();
+                }
                 Document = (IDocument)JsonConvert.DeserializeObject(input, docType, new JsonSerializerSettings()
                 {
                     TypeNameHandling = TypeNameHandling.Auto

@@ -550,8 +550,11 @@ namespace Core.View_Models
         {
             try
             {
-                var rawInput = Locator.Current.GetService<IFileSystem>().ReadLocalFile(fullPath);
-                var input = new System.IO.StreamReader(rawInput).ReadToEnd();
+                string input;
+                using (var reader = new System.IO.StreamReader(Locator.Current.GetService<IFileSystem>().ReadLocalFile(fullPath)))
+                {
+                    input = reader.ReadToEnd();
+                }
                 _workspace = (Workspace)JsonConvert.DeserializeObject(input, typeof(Workspace), new JsonSerializerSettings()
                 {
                     TypeNameHandling = TypeNameHandling.Auto

@@ -68,14 +68,14 @@ namespace CardEditor.Util.Importers
                         key = $"Field{col}";
                     }
 
-                    // The type is guessed from the first data row under the header; an empty cell
-                    // there makes Value2 null and this call throws.
-                    fieldType = DataSetImportHelpers.GetFieldTypeFromData((xlWorksheet.Cells[2, col].Value2).ToString());
+                    // The type is guessed from the first data row under the header; a blank cell
+                    // there is empty text.
+                    fieldType = DataSetImportHelpers.GetFieldTypeFromData((xlWorksheet.Cells[2, col].Value2)?.ToString() ?? string.Empty);
                 }
                 else
                 {
                     key = $"Field{col}";
-                    fieldType = DataSetImportHelpers.GetFieldTypeFromData((xlWorksheet.Cells[1, col].Value2).ToString());
+                    fieldType = DataSetImportHelpers.GetFieldTypeFromData((xlWorksheet.Cells[1, col].Value2)?.ToString() ?? string.Empty);
                 }
 
                 fieldsToReturn.Add(new FieldImporterViewModel()
@@ -128,14 +128,14 @@ namespace CardEditor.Util.Importers
                     {
                         // An id column overwrites the file-name id; if several columns are marked
                         // as id, the rightmost wins.
-                        card.Id = (xlWorksheet.Cells[row, col].Value2).ToString();
+                        card.Id = (xlWorksheet.Cells[row, col].Value2)?.ToString() ?? string.Empty;
                     }
                     else
                     {
                         card.Fields.Add(new CardField()
                         {
                             Key = fields[col -1].Key, 
-                            Value = (xlWorksheet.Cells[row, col].Value2).ToString()
+                            Value = (xlWorksheet.Cells[row, col].Value2)?.ToString() ?? string.Empty
                         });
                     }
                 }

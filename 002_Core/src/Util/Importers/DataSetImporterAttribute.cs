@@ -35,7 +35,7 @@ namespace Core.Util.Importers
             try
             {
                 var extension = Path.GetExtension(data);
-                if (!string.IsNullOrEmpty(extension) && File.SupportedImageExtensions.Contains(extension))
+                if (!string.IsNullOrEmpty(extension) && File.SupportedImageExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
                 {
                     return FieldType.Image;
                 }
@@ -86,10 +86,10 @@ namespace Core.Util.Importers
             }
 
             // Types are scanned in assembly order and the first importer listing the extension is
-            // returned; matching is case-sensitive.
+            // returned; matching ignores case, as Windows file names do.
             foreach (var exporterType in GetAllImporterTypes)
             {
-                if (exporterType.GetCustomAttribute<DataSetImporterAttribute>().Extensions.Contains(extension))
+                if (exporterType.GetCustomAttribute<DataSetImporterAttribute>().Extensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
                 {
                     // Importer types need a public parameterless constructor.
                     return Activator.CreateInstance(exporterType.AsType()) as IDataSetImporter;

@@ -42,8 +42,6 @@ namespace Core.View_Models.Card_Preview
                     throw new InvalidCastException("ImageFieldPreviewViewModel can only use ImageFieldViewModels");
                 }
 
-                // Unbinding must run while the old field is still stored, because it checks that
-                // field for null.
                 UnbindFromFieldVm();
 
                 _imageFieldViewModel = (ImageFieldViewModel)value;
@@ -78,6 +76,8 @@ namespace Core.View_Models.Card_Preview
             _disposables.Add(_imageElementViewModel.WhenAnyValue(vm => vm.VerticalAlignment).Subscribe(_ => {
                 this.RaisePropertyChanged(nameof(VerticalAlignment));
             }));
+            // Until a field is bound, the preview follows the element's own image.
+            UnbindFromFieldVm();
         }
 
         /// <summary>
@@ -97,11 +97,6 @@ namespace Core.View_Models.Card_Preview
 
         private void UnbindFromFieldVm()
         {
-            if(_imageFieldViewModel == null)
-            {
-                return;
-            }
-
             // After unbinding, the preview follows the element's own image so that Image change
             // notifications keep firing.
             _imageObservable?.Dispose();

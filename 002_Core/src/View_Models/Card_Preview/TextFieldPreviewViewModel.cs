@@ -125,9 +125,9 @@ namespace Core.View_Models.Card_Preview
 
         private void BindToElemText()
         {
-            // Throttle emits on a timer thread, so parsing from this subscription can run off the
-            // UI thread.
-            _fieldTextObservable = _textElementViewModel.WhenAnyValue(elem => elem.Text).Throttle(TimeSpan.FromSeconds(TextUpdateDelay)).Subscribe(
+            // Throttle emits on a timer thread, so the parse is handed to the main thread, where
+            // the preview is drawn.
+            _fieldTextObservable = _textElementViewModel.WhenAnyValue(elem => elem.Text).Throttle(TimeSpan.FromSeconds(TextUpdateDelay)).ObserveOn(RxApp.MainThreadScheduler).Subscribe(
                 _ => RecalculateText()
             );
             // Parses immediately so the preview does not wait for the throttle delay on first
@@ -136,7 +136,7 @@ namespace Core.View_Models.Card_Preview
         }
         private void BindToFieldText()
         {
-            _fieldTextObservable = _textFieldViewModel.WhenAnyValue(field => field.Text).Throttle(TimeSpan.FromSeconds(TextUpdateDelay)).Subscribe(
+            _fieldTextObservable = _textFieldViewModel.WhenAnyValue(field => field.Text).Throttle(TimeSpan.FromSeconds(TextUpdateDelay)).ObserveOn(RxApp.MainThreadScheduler).Subscribe(
                 _ => RecalculateText()
             );
             RecalculateText();

@@ -203,7 +203,8 @@ namespace Core.View_Models.Glyph_Set
 			// after the document closes.
 			this.Workspace.Glyphs.RemoveAll( this.GlyphList );
 
-			this._glyphListDisposable.Dispose();
+			// Null when the document failed to load and the constructor stopped early.
+			this._glyphListDisposable?.Dispose();
 		}
 
 		public Interaction<Unit, string> GetGlyphId { get; } = new Interaction<Unit, string>();

@@ -134,7 +134,7 @@ namespace Core.View_Models.Glyph_Set
 
 			string localPath;
 
-			if ( fileSystem.GetExistingImage( this._root + this.Path, out localPath ) )
+			if ( fileSystem.GetExistingImage( File.GetFullPath( this._root, this.Path ), out localPath ) )
 			{
 				// The chosen file is stored relative to the workspace root, the form GetFullPath
 				// expects when loading.

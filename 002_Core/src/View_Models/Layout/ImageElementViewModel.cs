@@ -180,7 +180,7 @@ namespace Core.View_Models.Layout
 
 			string localPath;
 
-			if ( fileSystem.GetExistingImage( this._root + this.Path, out localPath ) )
+			if ( fileSystem.GetExistingImage( File.GetFullPath( this._root, this.Path ), out localPath ) )
 			{
 				this.Path = File.GetRelativePath( localPath, this._root );
 			}
