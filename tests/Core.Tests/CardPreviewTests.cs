@@ -101,12 +101,14 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void ImagePreviewLoadsItsFieldImageOrRedrawsWithTheImageOfAnElementNeverBound()
+        public void ImagePreviewLoadsItsFieldImageAndDropsItWithNoCardOrRedrawsWithTheImageOfAnElementNeverBound()
         {
             File.WriteAllBytes(Files.PathOf("goblin.png"), new byte[] { 7 });
 
             ((ImageFieldViewModel)_dataSet.Cards[0].Fields[1]).Path = "goblin.png";
             Assert.Equal(new byte[] { 7 }, ((TestBitmap)((ImageFieldPreviewViewModel)_preview.PreviewFields[1]).Image).Data);
+            _preview.CardDataViewModel = null;
+            Assert.Null(((ImageFieldPreviewViewModel)_preview.PreviewFields[1]).Image);
 
             Run(_layout.AddElement, typeof(ImageElement));
             var unbound = (ImageFieldPreviewViewModel)_preview.PreviewFields[3];

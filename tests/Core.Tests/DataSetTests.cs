@@ -148,6 +148,17 @@ namespace Core.Tests
             Assert.Empty(_dataSet.Cards);
             Assert.Empty(Errors);
         }
+
+        [Fact]
+        public void CsvWithABadLaterRowIsReportedThroughTheCommandAndAddsNoCards()
+        {
+            File.WriteAllText(Files.PathOf("late.csv"), "Name,Code\nGoblin,1\nImp\n");
+
+            Import("late.csv", importer => Assert.True(importer.CanImport));
+
+            Assert.IsType<InvalidDataException>(Assert.Single(Errors));
+            Assert.Empty(_dataSet.Cards);
+        }
     }
 
     public class ExportTests : ServicesTest
@@ -226,6 +237,18 @@ namespace Core.Tests
 
             Assert.Equal((1, 1), (_noLayout, _mismatch));
             Assert.Empty(Renderer.Rendered);
+        }
+
+        [Fact]
+        public void ExportToAFileThatCannotBeWrittenIsReportedThroughTheCommand()
+        {
+            ChooseLayouts(1, 2);
+            Files.ChosenPath = "out";
+            Files.SaveError = new IOException("Could not find a part of the path");
+
+            Run(_dataSet.ExportAll);
+
+            Assert.Same(Files.SaveError, Assert.Single(Errors));
         }
     }
 }

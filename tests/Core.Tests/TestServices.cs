@@ -27,6 +27,7 @@ namespace Core.Tests
         public Queue<IList<string>> DocumentPaths { get; } = new Queue<IList<string>>();
         public Queue<BaseDocumentViewModel> SelectedDocuments { get; } = new Queue<BaseDocumentViewModel>();
         public string ChosenPath { get; set; }
+        public Exception SaveError { get; set; }
         public List<(string Path, Image.Format Format, IBitmap Image)> Saved { get; } = new List<(string, Image.Format, IBitmap)>();
 
         public string PathOf(string relativePath) => Path.Combine(Root, relativePath);
@@ -44,6 +45,10 @@ namespace Core.Tests
 
         public bool SaveImageToFile(string imgPath, Image.Format format, IBitmap image)
         {
+            if (SaveError != null)
+            {
+                throw SaveError;
+            }
             Saved.Add((imgPath, format, image));
             return true;
         }

@@ -313,6 +313,9 @@ namespace CardEditor.Controls
 						newX = inX + unscaled.X * (distanceY / unscaled.Y);
 				}
 			}
+			// The 1-unit minimum holds after snapping too.
+			newX = growDir.X > 0 ? Math.Max(x + 1, newX) : Math.Min(left - 1, newX);
+			newY = growDir.Y > 0 ? Math.Max(y + 1, newY) : Math.Min(top - 1, newY);
 			if (growDir.X > 0)
 				ResizeTarget.Width = newX - x;
 			else

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using CardEditor.Dialogs;
@@ -43,7 +44,8 @@ namespace CardEditor.Views.Data_Set
                 preview,
                 dataSet.WhenAnyValue(vm => vm.FrontLayout).Subscribe(layout => preview.LayoutViewModel = layout),
                 dataSet.WhenAnyValue(vm => vm.SelectedCard).Subscribe(card => preview.CardDataViewModel = card),
-                dataSet.ImportData.RegisterHandler(context =>
+                // The dialog runs outside the command's queue, so that its import errors show while it is open.
+                dataSet.ImportData.RegisterHandler(context => Observable.Start(() =>
                 {
                     using (context.Input.ImportError.RegisterHandler(error =>
                     {
@@ -53,7 +55,7 @@ namespace CardEditor.Views.Data_Set
                     {
                         context.SetOutput(new ImportDataSetDialog { ViewModel = context.Input, Owner = Owner }.ShowDialog() == true);
                     }
-                }),
+                }, RxApp.MainThreadScheduler)),
                 dataSet.GetOutputParams.RegisterHandler(context => context.SetOutput(
                     new OutputParamsDialog(dataSet.OutputParams) { RequiredOrientations = context.Input, Owner = Owner }.ShowDialog() == true)),
                 dataSet.NoLayoutError.RegisterHandler(context => ShowMessage(context, Properties.Resources.NoLayoutError)),

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;
-using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -40,7 +39,6 @@ namespace CardEditor.Views.Layout
 			this._resize.IsResizingChanged += ( sender, args ) => this.TransformChanged( this._resize.IsResizing );
 
 			this._disposables.Add( viewModel.WhenAnyValue( vm => vm.Origin, vm => vm.Size, vm => vm.Orientation, vm => vm.Parent.Bleed )
-				.Where( _ => !viewModel.IsTransformPending )
 				.Subscribe( _ => this.ShowTransform() ) );
 			this._disposables.Add( viewModel.WhenAnyValue( vm => vm.IsSelected )
 				.Subscribe( selected => this._outline.BorderBrush = selected ? Brushes.DodgerBlue : Brushes.Gray ) );
@@ -84,7 +82,7 @@ namespace CardEditor.Views.Layout
 
 		/// <summary>
 		/// A drag begins the element's transform with fresh snap points, and its end writes the
-		/// new place back in inches.
+		/// new place back in inches; the size is read first, since the new place shows the old one.
 		/// </summary>
 		private void TransformChanged( bool isDragging )
 		{
@@ -96,10 +94,11 @@ namespace CardEditor.Views.Layout
 			else if ( !isDragging && this.ViewModel.IsTransformPending )
 			{
 				var bleed = this.ViewModel.Parent.Bleed;
+				var size = new Core.Drawing.Size( (float)( this.Width / UnitsPerInch ), (float)( this.Height / UnitsPerInch ) );
 				this.ViewModel.Origin = new Core.Drawing.Point(
 					(float)( Canvas.GetLeft( this ) / UnitsPerInch ) - bleed.Width,
 					(float)( Canvas.GetTop( this ) / UnitsPerInch ) - bleed.Height );
-				this.ViewModel.Size = new Core.Drawing.Size( (float)( this.Width / UnitsPerInch ), (float)( this.Height / UnitsPerInch ) );
+				this.ViewModel.Size = size;
 				this.ViewModel.EndTransform();
 				this.ShowTransform();
 			}

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using Core.Drawing;
 using Core.Util;
 using Core.View_Models.Layout;
+using ReactiveUI;
 
 namespace CardEditor.Views.Layout
 {
@@ -14,6 +15,7 @@ namespace CardEditor.Views.Layout
     /// </summary>
     public partial class TextElementPropertiesView : UserControl, IPropertiesView
     {
+        private readonly IDisposable _fontChanges;
         private bool _showing;
 
         public TextElementPropertiesView(TextElementViewModel viewModel)
@@ -25,12 +27,16 @@ namespace CardEditor.Views.Layout
             VerticalAlignmentBox.ItemsSource = Enum.GetValues(typeof(Core.Drawing.VerticalAlignment));
             FontName.ItemsSource = System.Windows.Media.Fonts.SystemFontFamilies.Select(family => family.Source).OrderBy(name => name);
 
-            _showing = true;
-            FontName.Text = viewModel.Font?.Name ?? "";
-            FontSizeEntry.Text = viewModel.Font?.Size?.ToString() ?? "";
-            FontBold.IsChecked = viewModel.Font?.Bold;
-            FontItalics.IsChecked = viewModel.Font?.Italics;
-            _showing = false;
+            // The font boxes follow the element's font, undo and redo included.
+            _fontChanges = viewModel.WhenAnyValue(vm => vm.Font).Subscribe(font =>
+            {
+                _showing = true;
+                FontName.Text = font?.Name ?? "";
+                FontSizeEntry.Text = font?.Size?.ToString() ?? "";
+                FontBold.IsChecked = font?.Bold;
+                FontItalics.IsChecked = font?.Italics;
+                _showing = false;
+            });
         }
 
         private TextElementViewModel ViewModel => (TextElementViewModel)DataContext;
@@ -60,6 +66,7 @@ namespace CardEditor.Views.Layout
 
         public void Dispose()
         {
+            _fontChanges.Dispose();
             Geometry.Dispose();
         }
     }

@@ -97,8 +97,9 @@ namespace Core.View_Models.Card_Preview
 
         private void UnbindFromFieldVm()
         {
-            // After unbinding, the preview follows the element's own image so that Image change
-            // notifications keep firing.
+            // After unbinding, the field's image is dropped and the preview follows the element's
+            // own image so that Image change notifications keep firing.
+            _image = null;
             _imageObservable?.Dispose();
             _imageObservable = _imageElementViewModel.WhenAnyValue(vm => vm.Image).Subscribe(image => {
                 this.RaisePropertyChanged(nameof(Image));

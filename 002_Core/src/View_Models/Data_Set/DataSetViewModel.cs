@@ -47,9 +47,9 @@ namespace Core.View_Models.Data_Set {
             RemoveCard = ReactiveCommand.Create( DoRemoveCard, hasSelection );
             AddField = ReactiveCommand.Create( ( (string Key, FieldType Type) field ) => DoAddField( field.Key, field.Type ) );
             RemoveField = ReactiveCommand.Create( ( string key ) => DoRemoveField( key ) );
-            Import = ReactiveCommand.Create( DoImport );
-            ExportCard = ReactiveCommand.Create( () => DoExport( false ), hasSelection );
-            ExportAll = ReactiveCommand.Create( () => DoExport( true ) );
+            Import = ReactiveCommand.CreateFromObservable( DoImport );
+            ExportCard = ReactiveCommand.CreateFromObservable( () => DoExport( false ), hasSelection );
+            ExportAll = ReactiveCommand.CreateFromObservable( () => DoExport( true ) );
         }
 
         public override Type DocType => typeof( DataSet );
@@ -154,14 +154,14 @@ namespace Core.View_Models.Data_Set {
             IsDirty = true;
         }
 
-        private void DoImport() {
+        private IObservable<Unit> DoImport() {
             var importer = new DataSetImporterViewModel( Workspace.RootPath );
-            ImportData.Handle( importer ).Subscribe( confirmed => {
+            return ImportData.Handle( importer ).Select( confirmed => {
                 if ( confirmed && importer.CanImport ) {
                     ImportCards( importer );
                 }
-                importer.Dispose();
-            } );
+                return Unit.Default;
+            } ).Finally( importer.Dispose );
         }
 
         private void ImportCards( DataSetImporterViewModel importer ) {
@@ -183,23 +183,21 @@ namespace Core.View_Models.Data_Set {
         /// Asks for the front and back layouts, then the output settings, and saves each card's
         /// faces; with both faces, the back goes beside the front with "_back" added to its name.
         /// </summary>
-        private void DoExport( bool allCards ) {
+        private IObservable<Unit> DoExport( bool allCards ) {
             var fileSystem = Locator.Current.GetService<IFileSystem>();
             var layouts = Workspace.Layouts.Cast<BaseDocumentViewModel>().ToList();
             var front = fileSystem.SelectDocument( layouts, "Select the front layout" ) as LayoutViewModel;
             var back = fileSystem.SelectDocument( layouts, "Select the back layout" ) as LayoutViewModel;
             if ( front == null && back == null ) {
-                NoLayoutError.Handle( Unit.Default ).Subscribe();
-                return;
+                return NoLayoutError.Handle( Unit.Default );
             }
             if ( front != null && back != null && front.Size != back.Size ) {
-                LayoutSizeMismatch.Handle( Unit.Default ).Subscribe();
-                return;
+                return LayoutSizeMismatch.Handle( Unit.Default );
             }
             FrontLayout = front ?? FrontLayout;
 
             var orientations = front == null ? RequiredOrientations.BackOnly : back == null ? RequiredOrientations.FrontOnly : RequiredOrientations.Both;
-            GetOutputParams.Handle( orientations ).Where( confirmed => confirmed ).Subscribe( _ => {
+            return GetOutputParams.Handle( orientations ).Where( confirmed => confirmed ).Select( _ => {
                 string path;
                 if ( !allCards ) {
                     if ( fileSystem.GetOutputImage( Workspace.RootPath, SelectedCard.Id, OutputParams.Format, out path ) ) {
@@ -209,6 +207,7 @@ namespace Core.View_Models.Data_Set {
                     var extension = Image.GetExtension( OutputParams.Format );
                     Cards.ForEach( card => ExportFaces( card, front, back, Util.File.GetFullPath( path, card.Id + extension ) ) );
                 }
+                return Unit.Default;
             } );
         }
 
