@@ -53,8 +53,14 @@ namespace Core.Tests
             Run(_layout.AddElement, typeof(ImageElement));
             _layout.Elements[3].FieldName = "Art";
             Assert.Same(fields[1], Bound()[3]);
+            var removed = _preview.PreviewFields[1];
+            var changed = new System.Collections.Generic.List<string>();
+            removed.PropertyChanged += (sender, args) => changed.Add(args.PropertyName);
             Run(_layout.RemoveElement, _layout.Elements[1]);
             Assert.Equal(new[] { _layout.Elements[0], _layout.Elements[1], _layout.Elements[2] }, _preview.PreviewFields.Select(preview => preview.ElementViewModel));
+            changed.Clear();
+            removed.ElementViewModel.FieldName = "Title";
+            Assert.Empty(changed);
         }
 
         [Fact]

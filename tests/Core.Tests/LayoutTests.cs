@@ -132,6 +132,11 @@ namespace Core.Tests
             layout.Bleed = new Size(0.25f, 0.25f);
             Assert.Equal(new Point(-0.25f, 1.75f), element.Origin);
             Assert.Equal(new Size(4.5f, 2.5f), layout.FullSize);
+
+            layout.Size = new Size(0, 2);
+            layout.Size = new Size(4, 2);
+            Assert.Equal(new Point(0, 1.75f), element.Origin);
+            Assert.Equal(new Size(0, 0.5f), element.Size);
         }
 
         [Fact]

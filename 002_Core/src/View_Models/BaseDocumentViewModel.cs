@@ -150,16 +150,17 @@ namespace Core.View_Models
             try
             {
                 string fullPath = Core.Util.File.GetFullPath(this.Workspace.RootPath, this.RelativePath);
-                var output = Locator.Current.GetService<IFileSystem>()
-                                    .WriteLocalFile(fullPath, (this.CurrentStatus == Status.New));
-                var json = JsonConvert.SerializeObject(this.Document, new JsonSerializerSettings()
+                using (var output = Locator.Current.GetService<IFileSystem>()
+                                    .WriteLocalFile(fullPath, (this.CurrentStatus == Status.New)))
                 {
-                    TypeNameHandling = TypeNameHandling.Auto
-                });
-                byte[] bytes = new UTF8Encoding(true).GetBytes(json);
-                output.Write(bytes, 0, bytes.Length);
-                output.Flush();
-                output.Dispose();
+                    var json = JsonConvert.SerializeObject(this.Document, new JsonSerializerSettings()
+                    {
+                        TypeNameHandling = TypeNameHandling.Auto
+                    });
+                    byte[] bytes = new UTF8Encoding(true).GetBytes(json);
+                    output.Write(bytes, 0, bytes.Length);
+                    output.Flush();
+                }
             }
             catch (Exception ex)
             {
@@ -190,7 +191,8 @@ namespace Core.View_Models
                 }
                 Document = (IDocument)JsonConvert.DeserializeObject(input, docType, new JsonSerializerSettings()
                 {
-                    TypeNameHandling = TypeNameHandling.Auto
+                    TypeNameHandling = TypeNameHandling.Auto,
+                    SerializationBinder = new DocumentSerializationBinder()
                 });
             }
             catch (Exception ex)

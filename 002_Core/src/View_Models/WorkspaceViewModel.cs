@@ -58,7 +58,7 @@ namespace Core.View_Models
         /// <summary>
         /// Flags if we're in the initialization phase
         /// </summary>
-        public bool IsInitializing { get; }
+        public bool IsInitializing { get; } = true;
 
         /// <summary>
         /// Flags if this workspace has unsaved changes
@@ -278,24 +278,16 @@ namespace Core.View_Models
 
 
             // Remove single file --------------------------------------------------------------
-            this.RemoveSelectedDocument = ReactiveCommand.Create(() =>
-            {
-                if (this.SelectedDocument.IsDirty)
-                {
-                    // Need to confirm
-                    this.ConfirmRemoveDirtyDoc.Handle(new Unit()).Subscribe((confirmed) =>
+            // The removal runs inside the command's observable, so its failure reaches ThrownExceptions.
+            this.RemoveSelectedDocument = ReactiveCommand.CreateFromObservable(() =>
+                // Need to confirm a dirty document
+                (this.SelectedDocument.IsDirty ? this.ConfirmRemoveDirtyDoc.Handle(new Unit()) : Observable.Return(true))
+                    .Where((confirmed) => confirmed)
+                    .Select((confirmed) =>
                     {
-                        if (confirmed)
-                        {
-                            this.DoRemove();
-                        }
-                    });
-                }
-                else
-                {
-                    this.DoRemove();
-                }
-            },
+                        this.DoRemove();
+                        return Unit.Default;
+                    }),
             this.WhenAnyValue((vm) => vm.Documents, (vm) => vm.SelectedDocument)
                 .Select((tuple) => { return (tuple.Item1 != null) && (tuple.Item2 != null); })
             );
@@ -557,7 +549,8 @@ namespace Core.View_Models
                 }
                 _workspace = (Workspace)JsonConvert.DeserializeObject(input, typeof(Workspace), new JsonSerializerSettings()
                 {
-                    TypeNameHandling = TypeNameHandling.Auto
+                    TypeNameHandling = TypeNameHandling.Auto,
+                    SerializationBinder = new DocumentSerializationBinder()
                 });
             }
             catch (Exception ex)
@@ -576,15 +569,16 @@ namespace Core.View_Models
         {
             var fullPath = this.FullPath;
             var fileSys = Locator.Current.GetService<IFileSystem>();
-            var output = fileSys.WriteLocalFile(fullPath, !fileSys.Exists(fullPath));
-            var json = JsonConvert.SerializeObject(_workspace, new JsonSerializerSettings()
+            using (var output = fileSys.WriteLocalFile(fullPath, !fileSys.Exists(fullPath)))
             {
-                TypeNameHandling = TypeNameHandling.Auto
-            });
-            byte[] bytes = new UTF8Encoding(true).GetBytes(json);
-            output.Write(bytes, 0, bytes.Length);
-            output.Flush();
-            output.Dispose();
+                var json = JsonConvert.SerializeObject(_workspace, new JsonSerializerSettings()
+                {
+                    TypeNameHandling = TypeNameHandling.Auto
+                });
+                byte[] bytes = new UTF8Encoding(true).GetBytes(json);
+                output.Write(bytes, 0, bytes.Length);
+                output.Flush();
+            }
         }
 
         #endregion Private functions

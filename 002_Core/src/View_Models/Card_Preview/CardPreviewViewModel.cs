@@ -230,6 +230,7 @@ namespace Core.View_Models.Card_Preview {
         private void Dispose( bool finalize ) {
             if ( _disposed ) return;
 
+            _fieldsChanged?.Dispose();
             UnbindLayout();
 
             _disposed = true;
@@ -285,7 +286,11 @@ namespace Core.View_Models.Card_Preview {
                         if ( _previews[removedStart].ElementViewModel != removed ) {
                             throw new InvalidOperationException( "Mismatch between removed element and element preview" );
                         }
+                        // The removed preview is disposed with its FieldName subscription.
                         _previews[removedStart].FieldViewModel = null;
+                        _previewFieldChangeDisposables[_previews[removedStart]].Dispose();
+                        _previewFieldChangeDisposables.Remove( _previews[removedStart] );
+                        _previews[removedStart].Dispose();
                         _previews.RemoveAt( removedStart );
                     }
                     break;

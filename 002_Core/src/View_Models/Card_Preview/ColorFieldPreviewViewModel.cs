@@ -78,6 +78,15 @@ namespace Core.View_Models.Card_Preview {
             }
         }
 
+        /// <summary>
+        /// The colour subscription is replaced on every rebind, so it is disposed here rather than
+        /// kept in the shared disposables.
+        /// </summary>
+        protected override void Dispose( bool finalize ) {
+            UnbindColor();
+            base.Dispose( finalize );
+        }
+
         private void UnbindColor() {
             _colorDisposable?.Dispose();
             _colorDisposable = null;

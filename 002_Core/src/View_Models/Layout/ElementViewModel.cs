@@ -83,7 +83,7 @@ namespace Core.View_Models.Layout
 
 			// Buffer(2, 1) pairs each layout size with the one before it, so elements scale by the
 			// ratio; a change from 100 to 150 wide gives xScale 1.5. An old width or height of
-			// zero yields infinite or NaN scales.
+			// zero has no ratio, so that axis is left unscaled.
 			this._disposables.Add(
 				layoutVm.WhenAnyValue( layout => layout.Size ).Buffer( 2, 1 )
 					.Select( sizes => new
@@ -93,8 +93,8 @@ namespace Core.View_Models.Layout
 					} )
 					.Subscribe( change =>
 						{
-							float xScale = change.newSize.Width / change.oldSize.Width;
-							float yScale = change.newSize.Height / change.oldSize.Height;
+							float xScale = change.oldSize.Width != 0 ? change.newSize.Width / change.oldSize.Width : 1.0f;
+							float yScale = change.oldSize.Height != 0 ? change.newSize.Height / change.oldSize.Height : 1.0f;
 
 							this.ScaleData( xScale, yScale );
 						} ) );
