@@ -14,6 +14,10 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Workbooks Workbooks { get; }
+
+        public void Quit()
+        {
+        }
     }
 
     public class Workbooks
@@ -24,6 +28,10 @@ namespace Microsoft.Office.Interop.Excel
     public class Workbook
     {
         public IEnumerable<Worksheet> Worksheets { get; }
+
+        public void Close(object SaveChanges = null)
+        {
+        }
     }
 
     public class Worksheet

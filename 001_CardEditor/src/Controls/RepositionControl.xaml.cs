@@ -25,7 +25,7 @@ namespace CardEditor.Controls
             DependencyProperty.Register(
                 "RepositionTarget",
                 typeof(FrameworkElement),
-                typeof(ResizeControl)
+                typeof(RepositionControl)
             );
 
         /// <summary>

@@ -268,7 +268,8 @@ namespace CardEditor.Controls
 				// Nor can dragging the near edge.
 				newX = Math.Min(left - 1, inX + unscaled.X);
 			}
-			if (HorizontalSnapPoints != null)
+			// Only an edge being dragged snaps; an axis the handle does not move keeps its edges.
+			if (HorizontalSnapPoints != null && growDir.X != 0)
 				newX = CalculateHorizontalSnapValue(newX, growDir.X < 0, out snapX);
 
 			if (growDir.Y > 0)
@@ -281,7 +282,7 @@ namespace CardEditor.Controls
 				inY = y;
 				newY = Math.Min(top - 1, inY + unscaled.Y);
 			}
-			if (VerticalSnapPoints != null)
+			if (VerticalSnapPoints != null && growDir.Y != 0)
 				newY = CalculateVerticalSnapValue(newY, growDir.Y < 0, out snapY);
 
 			// When a snap engages, the axis whose snap moved less wins, and the other axis is
@@ -474,12 +475,11 @@ namespace CardEditor.Controls
 							: point.Value - _adjust.X;
 						break;
 					case HorizontalAlignment.Center:
-						// Center guides work differently for each edge. On the left edge the width
-						// is kept. On the right edge, Left stays fixed and the right edge is
+						// On a center guide the other edge stays fixed, so the dragged edge is
 						// mirrored about the guide. With Left 10 and a guide at 50, the right edge
-						// goes to 90.
+						// goes to 90; with the right edge at 90, Left goes to 10.
 						pointAlignedX = leftEdge
-							? point.Value - width / 2
+							? 2 * point.Value - (left + width)
 							: 2 * point.Value - left;
 						break;
 					default:
@@ -547,7 +547,7 @@ namespace CardEditor.Controls
 						break;
 					case System.Windows.VerticalAlignment.Center:
 						pointAlignedY = topEdge
-							? point.Value - height / 2
+							? 2 * point.Value - (top + height)
 							: 2 * point.Value - top;
 						break;
 					default:

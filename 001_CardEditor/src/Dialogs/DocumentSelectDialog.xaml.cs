@@ -32,9 +32,10 @@ namespace CardEditor.Dialogs
         private void DocListDoubleClickedHandler(object sender, MouseButtonEventArgs e)
         {
             // Set again here because a double-click may close the dialog before the subscription
-            // has reacted; may be null if no row is selected.
+            // has reacted; with no row selected the dialog stays open, as OK stays disabled.
             SelectedDocument = DocList.SelectedItem as BaseDocumentViewModel;
-            DialogResult = true;
+            if (SelectedDocument != null)
+                DialogResult = true;
         }
 
         private void OkButtonClickedHandler(object sender, RoutedEventArgs e)

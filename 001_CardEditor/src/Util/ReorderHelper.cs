@@ -253,9 +253,8 @@ namespace CardEditor.Util
         /// </summary>
         private void MoveData()
         {
-            // Dropping just below the item's own position (insert index equal to remove index plus
-            // one) still runs the move; it removes and reinserts at the same place.
-            if (_removeIndex == _insertIndex)
+            // Dropping just above or just below the item's own position leaves it where it is.
+            if (_removeIndex == _insertIndex || _removeIndex + 1 == _insertIndex)
                 return;
 
             if (_removeIndex < _insertIndex)

@@ -161,7 +161,7 @@ namespace CardEditor.Util
                     dialog = new OpenFileDialog {Multiselect = allowMultiple, Filter = GetDocumentFilter(docType), InitialDirectory = startDirectory, RestoreDirectory = true, AddExtension = true, CheckFileExists = false, Title = $"Open or create new {docType.GetCustomAttribute<DocumentAttribute>().Description}"};
                     break;
                 case FileSystem.Operation.Save:
-                    dialog = new SaveFileDialog { Filter = GetDocumentFilter(docType), InitialDirectory = startDirectory, RestoreDirectory = true, AddExtension = true, CheckFileExists = true, Title = $"Save {docType.GetCustomAttribute<DocumentAttribute>().Description}" };
+                    dialog = new SaveFileDialog { Filter = GetDocumentFilter(docType), InitialDirectory = startDirectory, RestoreDirectory = true, AddExtension = true, CheckFileExists = false, Title = $"Save {docType.GetCustomAttribute<DocumentAttribute>().Description}" };
                     break;
                 default: throw new InvalidOperationException();
             }

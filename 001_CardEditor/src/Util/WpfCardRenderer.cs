@@ -33,9 +33,10 @@ namespace CardEditor.Util
             if (orient == OutputParams.Orientation.Rotation90 || orient == OutputParams.Orientation.Rotation270)
                 outputSize = outputSize.Inverse();
             
+            CardPreviewViewModel vm = null;
             try
             {
-                var vm = new CardPreviewViewModel(layout.Workspace) { CardDataViewModel = card, LayoutViewModel = layout, IncludeBleed = outputParams.IncludeBleed, Ppi = ppiScale};
+                vm = new CardPreviewViewModel(layout.Workspace) { CardDataViewModel = card, LayoutViewModel = layout, IncludeBleed = outputParams.IncludeBleed, Ppi = ppiScale};
                 var view = new CardPreviewView {ViewModel = vm};
                 // The view is rendered without ever being placed in a window, so measure, arrange
                 // and layout are driven by hand below.
@@ -80,6 +81,7 @@ namespace CardEditor.Util
             catch (Exception e)
             {
                 this.Log().Error($"Could not output card \"{card?.Id}\", layout \"{layout.DisplayName}\" to file:\n{e}");
+                vm?.Dispose();
                 return null;
             }
         }

@@ -34,6 +34,7 @@ namespace CardEditor.Util.Importers
                 Marshal.ReleaseComObject(xlWorksheet);
             }
 
+            xlWorkbook.Close(false);
             Marshal.ReleaseComObject(xlWorkbook);
             return subsections;
         }
@@ -86,6 +87,7 @@ namespace CardEditor.Util.Importers
             }
 
             Marshal.ReleaseComObject(xlWorksheet);
+            xlWorkbook.Close(false);
             Marshal.ReleaseComObject(xlWorkbook);
             return fieldsToReturn;
         }
@@ -144,14 +146,16 @@ namespace CardEditor.Util.Importers
             }
 
             Marshal.ReleaseComObject(xlWorksheet);
+            xlWorkbook.Close(false);
             Marshal.ReleaseComObject(xlWorkbook);
             return cardDataToReturn;
         }
 
         public void Dispose()
         {
-            // Releases the Excel instance shared by all calls; the importer must not be used after
-            // this.
+            // Quits and releases the Excel instance shared by all calls; the importer must not be
+            // used after this.
+            _xlApp.Quit();
             Marshal.ReleaseComObject(_xlApp);
         }
     }
