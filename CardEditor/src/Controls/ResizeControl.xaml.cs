@@ -250,15 +250,15 @@ namespace CardEditor.Controls
 			var width = ResizeTarget.Width;
 			var height = ResizeTarget.Height;
 
-			var left = x + width;
-			var top = y + height;
+			var right = x + width;
+			var bottom = y + height;
 
 			double inX, newX;//newValue
 			double inY, newY;
 			bool snapX = false, snapY = false;//Bool for if use snap point
 			if (growDir.X > 0)
 			{
-				inX = left;
+				inX = right;
 				// Dragging the far edge can never shrink the element below 1 unit.
 				newX = Math.Max(x + 1, inX + unscaled.X);
 			}
@@ -266,7 +266,7 @@ namespace CardEditor.Controls
 			{
 				inX = x;
 				// Nor can dragging the near edge.
-				newX = Math.Min(left - 1, inX + unscaled.X);
+				newX = Math.Min(right - 1, inX + unscaled.X);
 			}
 			// Only an edge being dragged snaps; an axis the handle does not move keeps its edges.
 			if (HorizontalSnapPoints != null && growDir.X != 0)
@@ -274,13 +274,13 @@ namespace CardEditor.Controls
 
 			if (growDir.Y > 0)
 			{
-				inY = top;
+				inY = bottom;
 				newY = Math.Max(y + 1, inY + unscaled.Y);
 			}
 			else
 			{
 				inY = y;
-				newY = Math.Min(top - 1, inY + unscaled.Y);
+				newY = Math.Min(bottom - 1, inY + unscaled.Y);
 			}
 			if (VerticalSnapPoints != null && growDir.Y != 0)
 				newY = CalculateVerticalSnapValue(newY, growDir.Y < 0, out snapY);
@@ -315,8 +315,8 @@ namespace CardEditor.Controls
 				}
 			}
 			// The 1-unit minimum holds after snapping too.
-			newX = growDir.X > 0 ? Math.Max(x + 1, newX) : Math.Min(left - 1, newX);
-			newY = growDir.Y > 0 ? Math.Max(y + 1, newY) : Math.Min(top - 1, newY);
+			newX = growDir.X > 0 ? Math.Max(x + 1, newX) : Math.Min(right - 1, newX);
+			newY = growDir.Y > 0 ? Math.Max(y + 1, newY) : Math.Min(bottom - 1, newY);
 			if (growDir.X > 0)
 				ResizeTarget.Width = newX - x;
 			else

@@ -87,12 +87,12 @@ namespace Core.Util.Importers
 
             // Types are scanned in assembly order and the first importer listing the extension is
             // returned; matching ignores case, as Windows file names do.
-            foreach (var exporterType in GetAllImporterTypes)
+            foreach (var importerType in GetAllImporterTypes)
             {
-                if (exporterType.GetCustomAttribute<DataSetImporterAttribute>().Extensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
+                if (importerType.GetCustomAttribute<DataSetImporterAttribute>().Extensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
                 {
                     // Importer types need a public parameterless constructor.
-                    return Activator.CreateInstance(exporterType.AsType()) as IDataSetImporter;
+                    return Activator.CreateInstance(importerType.AsType()) as IDataSetImporter;
                 }
             }
 

@@ -59,9 +59,9 @@ namespace Core.View_Models.Data_Set {
         /// path relative to the root; a cancelled pick leaves Path as it was.
         /// </summary>
         private void DoSelectPath() {
-            var dialog = Locator.Current.GetService<IFileSystem>();
+            var fileSystem = Locator.Current.GetService<IFileSystem>();
             var imagePath = default(string);
-            if ( dialog.GetExistingImage( File.GetFullPath( Root, Path ), out imagePath ) ) {
+            if ( fileSystem.GetExistingImage( File.GetFullPath( Root, Path ), out imagePath ) ) {
                 Path = File.GetRelativePath( imagePath, _root );
             }
         }
