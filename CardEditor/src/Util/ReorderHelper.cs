@@ -69,7 +69,7 @@ namespace CardEditor.Util
             if (clickedContainer != null)
             {
                 _dragState = DragState.MouseDown;
-                _mousePosition = args.GetPosition((Window) Application.Current.MainWindow);
+                _mousePosition = args.GetPosition(Application.Current.MainWindow);
                 _draggedData = clickedContainer.DataContext;
                 // The source index is captured at press time and used later by MoveData, so the
                 // list must not change between press and drop.
@@ -92,7 +92,7 @@ namespace CardEditor.Util
                 // a drag, so text selection by mouse still works.
                 if (clickedElement != null && !clickedElement.IsKeyboardFocused)
                 {
-                    if (MouseHasDragged(_mousePosition, args.GetPosition((Window) Application.Current.MainWindow)))
+                    if (MouseHasDragged(_mousePosition, args.GetPosition(Application.Current.MainWindow)))
                     {
                         _dragState = DragState.Dragging;
                         // DoDragDrop blocks until the drop completes or is cancelled, so all

@@ -30,7 +30,7 @@ namespace Core.View_Models.Layout
 					{
 						if ( string.IsNullOrEmpty( path ) )
 						{
-							return (IBitmap)null;
+							return null;
 						}
 						IBitmap image = null;
 						Stream stream = null;
