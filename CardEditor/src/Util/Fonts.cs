@@ -35,8 +35,8 @@ namespace CardEditor.Util
         }
 
         /// <summary>
-        /// A missing font yields 0.125, whose unit comes from Core.Drawing.Font.Size.
+        /// A missing font or size yields Core.Drawing.Font.DefaultSize.
         /// </summary>
-        public static float GetFontSizeOrDefault(Core.Drawing.Font font) => font?.Size ?? 0.125f;
+        public static float GetFontSizeOrDefault(Core.Drawing.Font font) => font?.Size ?? Core.Drawing.Font.DefaultSize;
     }
 }
