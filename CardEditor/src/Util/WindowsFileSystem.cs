@@ -156,8 +156,8 @@ namespace CardEditor.Util
                     dialog = new OpenFileDialog {Multiselect = allowMultiple, Filter = GetDocumentFilter(docType), InitialDirectory = startDirectory, RestoreDirectory = true, AddExtension = true, CheckFileExists = true, Title = $"Open {docType.GetCustomAttribute<DocumentAttribute>().Description}"};
                     break;
                 case FileSystem.Operation.CreateOrOpen:
-                    // The Load operation uses an open dialog that also accepts names of files that
-                    // do not exist, so the user can open or create.
+                    // The CreateOrOpen operation uses an open dialog that also accepts names of files
+                    // that do not exist, so the user can open or create.
                     dialog = new OpenFileDialog {Multiselect = allowMultiple, Filter = GetDocumentFilter(docType), InitialDirectory = startDirectory, RestoreDirectory = true, AddExtension = true, CheckFileExists = false, Title = $"Open or create new {docType.GetCustomAttribute<DocumentAttribute>().Description}"};
                     break;
                 case FileSystem.Operation.Save:

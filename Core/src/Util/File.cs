@@ -114,9 +114,7 @@ namespace Core.Util
                     return type;
                 }
             }
-            // This repeats the same lookup as the loop above, so when it is reached it returns
-            // null.
-            return ReferenceableDocumentTypes.ToList().Find(t => t.GetTypeInfo().GetCustomAttribute<DocumentAttribute>().Extension.Equals(ext, StringComparison.OrdinalIgnoreCase));
+            return null;
         }
     }
 }

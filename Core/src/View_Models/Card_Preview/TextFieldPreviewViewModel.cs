@@ -56,7 +56,7 @@ namespace Core.View_Models.Card_Preview
 
                 if(value == null)
                 {
-                    // We're now bound to the texel
+                    // We're now bound to the text element
                     BindToElemText();
                 }
                 else
